@@ -7,27 +7,19 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Aspose.Cells;
 using TalvaVex.Common;
 using ElbeZo_Office_Plugin_Library.Common;
-using ElbeZo_Office_Plugin_Library.Common.Charts;
 using ElbeZo_Office_Plugin_Library.Enum;
 using ElbeZo_Office_Plugin_Library.Model;
-using ElbeZo_Office_Plugin_Library.Model.VPDatabaseObjects;
 using ElbeZo_Office_Plugin_Library.UI;
 using ElbeZo_Office_Plugin_Library.UI.EditPanel.Model;
 using ElbeZo_Office_Plugin_Library.UI.EditPanel.ViewModel;
-using ElbeZo_Office_Plugin_Library.UI.EditPanel.Views;
 using ElbeZo_Office_Plugin_Library.UI.TreePanel.Views;
-using ElbeZo_Office_Plugin_Library.UI.UserLogin.Views;
-using ElbeZo_Office_Plugin_Library.WebService;
 using Clipboard = System.Windows.Clipboard;
 using DialogResult = System.Windows.Forms.DialogResult;
 using Excel = Microsoft.Office.Interop.Excel;
 using MessageBox = System.Windows.Forms.MessageBox;
-using ObjectType = ElbeZo_Office_Plugin_Library.Enum.ObjectType;
 using Point = System.Drawing.Point;
-using Tag = ElbeZo_Office_Plugin_Library.Common.Tag;
 
 namespace TalvaVex
 {

@@ -7,28 +7,19 @@ using System.Threading.Tasks;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using ElbeZo_Office_Plugin_Library.Model;
-using ElbeZo_Office_Plugin_Library.UI.View;
-using ElbeZo_Office_Plugin_Library.UI.ViewModel;
-using ElbeZo_Office_Plugin_Library.UI.IView;
 using ElbeZo_Office_Plugin_Library.UI.Model;
-using ElbeZo_Office_Plugin_Library.UI.TreePanel;
 using ElbeZo_Office_Plugin_Library.Common;
 using ElbeZo_Office_Plugin_Properties;
-using ElbeZo_Office_Plugin_Library.UI.TreePanel.View;
 using ElbeZo_Office_Plugin_Library.UI.TreePanel.ViewModel;
 using XmlImportExport;
 using ElbeZo_Office_Plugin_Library.Model.API.ValuATION;
-using ElbeZo_Office_Plugin_Library.UI.ApiFieldPanel.View;
 using ElbeZo_Office_Plugin_Library.RemoteSync;
 using ElbeZo_Office_Plugin_Library.Properties;
 using ElbeZo_Office_Plugin_Library.Model.Motion;
 using TalvaVex.Common;
 using TalvaVex.AddInForm;
-using TalvaVex.AddInForm.ViewModel;
-using TalvaVex.AddInForm.View;
 using ElbeZo_Office_Plugin_Library.Enum;
 using ElbeZo_Office_Plugin_Library.RemoteSync.API;
-using ElbeZo_Office_Plugin_Library.AddIns;
 
 namespace TalvaVex
 {
@@ -846,7 +837,7 @@ namespace TalvaVex
             {
                 _fieldPrefix = KeyWords.GetFieldPrefix(fieldName);
 
-                value = KeyWords.BuildWordValue(value);
+                string searchString = KeyWords.BuildWordValue(value);
 
                 object missind = System.Reflection.Missing.Value;
                 Range inWordsRange = ExcelJobLoader.GetCurrentField(_fieldPrefix, workbook);
@@ -900,7 +891,7 @@ namespace TalvaVex
                             namedRange.Parent.get_Range(string.Concat(_fieldPrefix, "ValueInWordsSep02"), missind).set_Value(missind, ". ");
                         }
 
-                        ExcelJobLoader.PasteValueInWordRepeatDefaultSeparator(workbook, fieldName, searchString, inWordsRange.Worksheet, _fieldPrefix, _lastAddressedRanges[inWordsRange.Worksheet], _adjustmentNumber[inWordsRange.Worksheet], true, false, _fieldPrefix == "Adjustments" && !fieldName.ToUpper().Contains("SALES"), sRow, sModel, !hasDefaultWordsSeparator || clearRange);
+                        ExcelJobLoader.PasteValueInWordRepeatDefaultSeparator(workbook, fieldName, searchString, inWordsRange.Worksheet, _fieldPrefix, _lastAddressedRanges[inWordsRange.Worksheet], _adjustmentNumber.TryGetValue(inWordsRange.Worksheet, out int adjustmentNumber) ? adjustmentNumber : 0, true, false, _fieldPrefix == "Adjustments" && !fieldName.ToUpper().Contains("SALES"), sRow, sModel, !hasDefaultWordsSeparator || clearRange);
 
                         if (_fieldPrefix.Contains("AreaMovementOfYears"))
                         {
@@ -1095,9 +1086,9 @@ namespace TalvaVex
                         if (scenarioID > 0 && Globals.Ribbons.MainRibbon.cboScenarios.Items.Count > 0)
                         {
                             int selectedIndex2 = 0;
-                            foreach (Microsoft.Office.Tools.Ribbon.RibbonDropDownItem rItem in Globals.Ribbons.MainRibbon.cboScenarios.Items)
+                            foreach (Microsoft.Office.Tools.Ribbon.RibbonDropDownItem sItem in Globals.Ribbons.MainRibbon.cboScenarios.Items)
                             {
-                                if (rItem.Tag.ToString() == scenarioID.ToString())
+                                if (sItem.Tag.ToString() == scenarioID.ToString())
                                 {
                                     Globals.Ribbons.MainRibbon.cboScenarios.SelectedItemIndex = selectedIndex2;
                                     break;

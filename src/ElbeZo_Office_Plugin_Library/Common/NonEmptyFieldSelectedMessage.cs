@@ -1,0 +1,6 @@
+using Prism.Events;
+
+namespace ElbeZo_Office_Plugin_Library.Common
+{
+    public class NonEmptyFieldSelectedMessage : PubSubEvent<string> { }
+}

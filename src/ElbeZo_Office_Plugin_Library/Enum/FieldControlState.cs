@@ -1,0 +1,8 @@
+namespace ElbeZo_Office_Plugin_Library.Enum
+{
+    public enum FieldControlState
+    {
+        UnAssigned,
+        Ok
+    }
+}

@@ -1,0 +1,7 @@
+namespace TalvaVex
+{
+    internal class ThisRibbonCollection
+    {
+        internal MainRibbon MainRibbon { get; } = new MainRibbon();
+    }
+}
