@@ -324,7 +324,7 @@ namespace TalvaVex
             AddMenuSeparator(3);
         }
 
-        // The server creates the record (a copy of the clicked row's with its own id); the sheet gets a row named
+        // The server creates an empty record of the clicked row's table with its own id; the sheet gets a row named
         // like the clicked one and the tree a node for it.
         private void AddSubObjectRow(WorkbookData.SubObject so, WorkbookData wbData)
         {
@@ -335,7 +335,10 @@ namespace TalvaVex
                 string keyField = isSo ? so.TblName.Substring(3) + "ID" : table == "TblSalesCapture" ? "SalesCaptureID" : "LeaseCaptureID";
                 DataSet record = SqlCeHelper._ExecDataSet("select TOP(1) * from " + table + " where " + keyField + " = @p0", so.id);
                 record.Tables[0].TableName = table;
-                record.Tables[0].Rows[0][keyField] = DBNull.Value;
+                foreach (DataColumn column in record.Tables[0].Columns)
+                {
+                    record.Tables[0].Rows[0][column] = column.ColumnName == "JobID" ? record.Tables[0].Rows[0][column] : DBNull.Value;
+                }
                 record.Tables[0].Rows[0]["_Record_Action"] = "A";
                 DataRow saved = AddRecord(record).Tables[0].Rows[0];
                 string newId = saved[keyField].ToString();
@@ -356,7 +359,7 @@ namespace TalvaVex
                 foreach (Name name in workbook.Names.Cast<Name>().ToList())
                 {
                     string tag = wbData.names2Tags.TryGetValue(name.Name, out string mapped) ? mapped : name.Name;
-                    if (!tag.StartsWith("AF.") || Application.Intersect(name.RefersToRange, row) == null)
+                    if (!tag.StartsWith("AF.") || name.RefersTo.Contains("#REF!") || Application.Intersect(name.RefersToRange, row) == null)
                     {
                         continue;
                     }
@@ -372,6 +375,7 @@ namespace TalvaVex
                     DataRow definition = SqlCeHelper._ExecDataSet("select * from EFields where JobID = @p0 and TableName || FieldID || KeyID = @p1",
                         wbData.JobId, parts[2] + parts[4]).Tables[0].Rows[0];
                     definition["KeyID"] = newId;
+                    definition["TabID"] = newId;
                     definition["Value"] = "";
                     InsertRow("EFields", definition);
                     FieldBase field = AddField(wbData.JobId, definition, newId, "", newId, definition["SubKeyID"].ToString(), definition["TabID"].ToString());
@@ -379,6 +383,8 @@ namespace TalvaVex
                     fields.Add(field);
                     cellsfields.Add(field.FieldName);
                 }
+                SqlCeHelper._ExecNonQuery("insert into Tabs select JobID, @p0, ParentTabID, '', DisplayPosition + 1 from Tabs where JobID = @p1 and ID = @p2",
+                    newId, wbData.JobId, so.id);
                 workbook.Names.Add("vpTable." + (tableRows.Count + 1) + "." + so.TblName + "." + newId, newRow);
                 wbData.VPSoRanges[codeName][newRow] = new WorkbookData.SubObject { TblName = so.TblName, id = newId, ranges = new List<Range> { newRow } };
                 CreateNewNode(so.id, fields, wbData, cellsfields);

@@ -57,7 +57,8 @@ namespace ElbeZo_Office_Plugin_Library.Common
 
         public static Range GetCurrentField(string prefix, Workbook workbook)
         {
-            return workbook.Names.Item(prefix + "ValueInWords")?.RefersToRange;
+            // "" stands for any prefix: the workbook's first in-words range.
+            return workbook.Names.Cast<Name>().FirstOrDefault(n => n.Name.StartsWith(prefix) && n.Name.EndsWith("ValueInWords"))?.RefersToRange;
         }
 
         public static int GetCurrentFieldRowId(string fieldName, Worksheet worksheet)
