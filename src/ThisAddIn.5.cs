@@ -342,7 +342,7 @@ namespace TalvaVex
                 record.Tables[0].Rows[0]["_Record_Action"] = "A";
                 DataRow saved = AddRecord(record).Tables[0].Rows[0];
                 string newId = saved[keyField].ToString();
-                InsertRow(table, saved);
+                DataSetHelper.UpdateTblSingleRow(saved.Table);
 
                 Range row = so.ranges[0];
                 Worksheet sheet = row.Worksheet;
@@ -377,7 +377,8 @@ namespace TalvaVex
                     definition["KeyID"] = newId;
                     definition["TabID"] = newId;
                     definition["Value"] = "";
-                    InsertRow("EFields", definition);
+                    definition.Table.TableName = "EFields";
+                    DataSetHelper.UpdateTblSingleRow(definition.Table);
                     FieldBase field = AddField(wbData.JobId, definition, newId, "", newId, definition["SubKeyID"].ToString(), definition["TabID"].ToString());
                     field.Control = new FieldControl { ControlId = newParts[1], Tag = newTag };
                     fields.Add(field);
@@ -393,13 +394,6 @@ namespace TalvaVex
             {
                 ExceptionPublisher.PublishEx(ex);
             }
-        }
-
-        private static void InsertRow(string table, DataRow row)
-        {
-            var columns = row.Table.Columns.Cast<DataColumn>().ToList();
-            SqlCeHelper._ExecNonQuery("insert into " + table + " (" + string.Join(", ", columns.Select(c => "[" + c.ColumnName + "]")) + ") values ("
-                + string.Join(", ", columns.Select(c => "@p" + c.Ordinal)) + ")", row.ItemArray);
         }
     }
 }
