@@ -51,8 +51,6 @@ namespace System.Data.SqlServerCe
 
         public int ExecuteNonQuery() => C.ExecuteNonQuery();
 
-        public object ExecuteScalar() => C.ExecuteScalar();
-
         public void Dispose() => C.Dispose();
     }
 
@@ -63,7 +61,5 @@ namespace System.Data.SqlServerCe
         public SqlCeDataAdapter(SqlCeCommand command) => _a = new SqliteDataAdapter(command.C);
 
         public int Fill(DataSet ds) => _a.Fill(ds);
-
-        public int Fill(DataTable dt) => _a.Fill(dt);
     }
 }

@@ -145,11 +145,6 @@ namespace Microsoft.Office.Interop.Excel
             Sheet.Sel = this;
         }
 
-        public void Copy(Range destination)
-        {
-            R.CopyTo(destination.R.FirstCell());
-        }
-
         public IEnumerator GetEnumerator()
         {
             for (int i = 1; i <= Count; i++)

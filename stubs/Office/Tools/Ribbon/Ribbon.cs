@@ -47,21 +47,12 @@ namespace Microsoft.Office.Tools.Ribbon
     {
         int index;
 
-        public event EventHandler SelectionChanged;
-
         public List<RibbonDropDownItem> Items { get; } = new List<RibbonDropDownItem>();
 
         public int SelectedItemIndex
         {
             get => index;
-            set
-            {
-                if (index != value)
-                {
-                    index = value;
-                    SelectionChanged?.Invoke(this, EventArgs.Empty);
-                }
-            }
+            set => index = value;
         }
 
         public RibbonDropDownItem SelectedItem
