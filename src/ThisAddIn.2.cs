@@ -466,7 +466,7 @@ namespace TalvaVex
                         // The Excel.Name is cached per workbook in _namedRanges so later passes
                         // avoid repeated COM lookups; the cache is not refreshed here when a name
                         // is later deleted.
-                        definedName = names.Item(name);
+                        definedName = names.Item(wbData.Tags2Names[name]);
                         dict.Add(name, definedName);
                     }
                     

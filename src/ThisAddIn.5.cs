@@ -14,6 +14,7 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools;
 using TalvaVex.Common;
+using XmlImportExport;
 
 namespace TalvaVex
 {
@@ -236,7 +237,7 @@ namespace TalvaVex
             return ActiveWorkbookData()?.EditorPanelVM;
         }
 
-        // The editor's value goes into the current field's cell.
+        // The editor's value goes into the current field's cell, and Excel's change event handles it as an edit of the cell.
         private void ValueChanged(string text)
         {
             WorkbookData wbData = ActiveWorkbookData();
@@ -245,11 +246,8 @@ namespace TalvaVex
             {
                 return;
             }
-            SkipControlEvents = true;
             Application.ActiveWorkbook.Names.Item(wbData.Tags2Names[field.Control.Tag]).RefersToRange.Value = text;
-            SkipControlEvents = false;
-            field.Value = text;
-            wbData.EditorPanelVM.Value = text;
+            wbData.EditorPanelVM.Value = field.Value;
         }
 
         // A field with no cell: the editor shows it and the tree marks it.
@@ -355,6 +353,7 @@ namespace TalvaVex
 
                 var fields = new List<FieldBase>();
                 var cellsfields = new List<string>();
+                var bank = wbData.TemplateBank.TabBanks[newId] = new XTabBank();
                 Workbook workbook = sheet.Parent as Workbook;
                 foreach (Name name in workbook.Names.Cast<Name>().ToList())
                 {
@@ -383,6 +382,7 @@ namespace TalvaVex
                     field.Control = new FieldControl { ControlId = newParts[1], Tag = newTag };
                     fields.Add(field);
                     cellsfields.Add(field.FieldName);
+                    bank.Tables.Add(new XTable { ID = field.ID, FieldName = field.FieldName, Value = { "" } });
                 }
                 SqlCeHelper._ExecNonQuery("insert into Tabs select JobID, @p0, ParentTabID, '', DisplayPosition + 1 from Tabs where JobID = @p1 and ID = @p2",
                     newId, wbData.JobId, so.id);

@@ -12,6 +12,13 @@ namespace TalvaVex.Tests
         {
             using (var host = new TestHost())
             {
+                host.Run("set Summary!A1 Worth");
+                host.Run("set Summary!B4 14 Low Rd");
+                Assert.Equal("14 Low Rd", host.FieldValue("AD", "1"));
+                Assert.Contains("14 Low Rd", host.Calls);
+                host.Run("select Summary!B4");
+                Assert.Equal("14 Low Rd", host.Data.EditorPanelVM.Value);
+
                 host.Run("set Summary!B1 300000");
                 Assert.Equal("300,000", host.FieldValue("MV", "1"));
                 Assert.Equal("300,000", host.Data.NamedRangeValues["AF.C1.Valuations.1.MV1.MarketValue"]);

@@ -23,7 +23,12 @@ namespace TalvaVex.Tests
                 Assert.False(pane.Visible);
 
                 host.Run("select Summary!B1");
-                EventAggregator.ev.GetEvent<ValueChangedMessage>().Publish("275000");
+                host.Run("type 275000");
+                Assert.Equal("275,000", host.Text("Summary!B1"));
+                Assert.Equal("275,000", host.FieldValue("MV", "1"));
+                Assert.Contains("\"AF.C1.Valuations.1.MV1.MarketValue\":\"275,000\"", host.Calls);
+                host.Run("select Summary!A1");
+                host.Run("type 1");
                 Assert.Equal("275,000", host.Text("Summary!B1"));
 
                 EventAggregator.ev.GetEvent<EmptyFieldSelectedMessage>().Publish("ValuationsTN1");

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -44,7 +45,7 @@ namespace ExcelHost
                 switch (verb)
                 {
                     case "open":
-                        App.OnWorkbookOpen(App.Workbooks.Open(tail));
+                        App.Workbooks.Open(tail);
                         break;
                     case "select":
                         r = Find(address);
@@ -54,16 +55,13 @@ namespace ExcelHost
                     case "set":
                         r = Find(address);
                         r.Value = text == "" ? null : double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : (object)text;
-                        Changed(r);
                         break;
                     case "formula":
                         r = Find(address);
                         r.Formula = text;
-                        Changed(r);
                         break;
                     case "deleterow":
                         Find(address).EntireRow.Delete();
-                        Changed(Find(address).EntireRow);
                         break;
                     case "rightclick":
                         r = Find(address);
@@ -75,6 +73,11 @@ namespace ExcelHost
                         var entry = Menu().Find(c => c.Caption == tail);
                         output.Append(entry == null ? "no such entry\n" : "");
                         entry?.Execute();
+                        break;
+                    case "type":
+                        var box = AddIn.CustomTaskPanes.SelectMany(p => p.Control.Controls.Find("value", true)).First();
+                        box.Text = tail;
+                        typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
                         break;
                     case "get":
                         output.AppendLine(Find(address).Text);
@@ -89,7 +92,7 @@ namespace ExcelHost
                         AddIn.OnShutdown();
                         break;
                     default:
-                        return "commands: open <path>, select|get|deleterow|rightclick <address>, set <address> <text>, formula <address> <=formula>, click <caption>, names, close, quit\n";
+                        return "commands: open <path>, select|get|deleterow|rightclick <address>, set <address> <text>, formula <address> <=formula>, click <caption>, type <text> (the task pane's value, then Enter), names, close, quit\n";
                 }
             }
             catch (Exception e)
@@ -114,12 +117,6 @@ namespace ExcelHost
                 }
             }
             return output.ToString();
-        }
-
-        void Changed(Range r)
-        {
-            App.OnSheetChange(r.Worksheet, r);
-            App.OnSheetCalculate(r.Worksheet);
         }
 
         Range Find(string address)

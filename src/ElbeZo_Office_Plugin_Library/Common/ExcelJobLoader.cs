@@ -49,10 +49,12 @@ namespace ElbeZo_Office_Plugin_Library.Common
             return job.TabBanks.Values.Select(b => b.FindTable(fieldId)).FirstOrDefault(t => t != null);
         }
 
+        // The defined name of the field; null when it has none, or its cells were deleted.
         public static Name GetNamedRange(string fieldId)
         {
             var pair = SharedData.workbookData.Tags2Names.FirstOrDefault(p => p.Key.Split('.')[4] == fieldId);
-            return pair.Value == null ? null : Globals.ThisAddIn.Application.ActiveWorkbook.Names.Item(pair.Value);
+            Name name = pair.Value == null ? null : Globals.ThisAddIn.Application.ActiveWorkbook.Names.Item(pair.Value);
+            return name == null || name.RefersTo.Contains("#REF!") ? null : name;
         }
 
         public static Range GetCurrentField(string prefix, Workbook workbook)

@@ -98,11 +98,19 @@ namespace Microsoft.Office.Interop.Excel
         public int Count => L.Count;
         public Workbook this[int index] => L[index - 1];
 
+        // A workbook that is open already is only activated.
         public Workbook Open(string path)
         {
-            var wb = new Workbook(app, Path.GetFullPath(path));
+            var wb = L.Find(w => w.FullName == Path.GetFullPath(path));
+            if (wb != null)
+            {
+                wb.Activate();
+                return wb;
+            }
+            wb = new Workbook(app, Path.GetFullPath(path));
             L.Add(wb);
             wb.Activate();
+            app.OnWorkbookOpen(wb);
             return wb;
         }
     }

@@ -32,7 +32,7 @@ namespace Microsoft.Office.Interop.Excel
         public Range Rows => new Range(Sheet, R, 1);
         public Range Columns => new Range(Sheet, R, 2);
         public Range Cells => new Range(Sheet, R);
-        public Range EntireRow => new Range(Sheet, Sheet.X.Range(Row, 1, Row + R.RowCount() - 1, XLHelper.MaxColumnNumber));
+        public Range EntireRow => EntireRows(Row, R.RowCount());
         public int Count => kind == 1 ? R.RowCount() : kind == 2 ? R.ColumnCount() : R.RowCount() * R.ColumnCount();
         public Range this[int row, int col] => new Range(Sheet, R.Cell(row, col).AsRange());
         public Range this[int index] => kind == 1 ? new Range(Sheet, R.Row(index).AsRange()) : kind == 2 ? new Range(Sheet, R.Column(index).AsRange())
@@ -72,13 +72,21 @@ namespace Microsoft.Office.Interop.Excel
         public string Formula
         {
             get => C.HasFormula ? "=" + C.FormulaA1 : C.GetString();
-            set => R.FormulaA1 = value;
+            set
+            {
+                R.FormulaA1 = value;
+                Changed(this);
+            }
         }
 
         public dynamic Value
         {
             get => "".Equals(V) ? null : V;
-            set => R.Value = value ?? "";
+            set
+            {
+                R.Value = value ?? "";
+                Changed(this);
+            }
         }
 
         public dynamic Value2 => V is DateTime d ? d.ToOADate() : Value;
@@ -118,11 +126,24 @@ namespace Microsoft.Office.Interop.Excel
         public void Clear()
         {
             R.Clear();
+            Changed(this);
+        }
+
+        // Excel raises SheetChange, then SheetCalculate, for every change, made by a user or by code.
+        void Changed(Range target)
+        {
+            Application.OnSheetChange(Sheet, target);
+            Application.OnSheetCalculate(Sheet);
+        }
+
+        Range EntireRows(int first, int count)
+        {
+            return new Range(Sheet, Sheet.X.Range(first, 1, first + count - 1, XLHelper.MaxColumnNumber));
         }
 
         public void Delete(object shift = null)
         {
-            int last = Row + R.RowCount() - 1;
+            int first = Row, last = Row + R.RowCount() - 1;
             foreach (Name n in Sheet.Book.Names)
             {
                 var t = n.T;
@@ -131,12 +152,15 @@ namespace Microsoft.Office.Interop.Excel
                     n.N.RefersTo = "#REF!";
                 }
             }
-            Sheet.X.Rows(Row, last).Delete();
+            Sheet.X.Rows(first, last).Delete();
+            Changed(EntireRows(first, last - first + 1));
         }
 
         public void Insert(object shift = null)
         {
-            Sheet.X.Row(Row).InsertRowsAbove(R.RowCount());
+            int first = Row, count = R.RowCount();
+            Sheet.X.Row(first).InsertRowsAbove(count);
+            Changed(EntireRows(first, count));
         }
 
         public void Select()

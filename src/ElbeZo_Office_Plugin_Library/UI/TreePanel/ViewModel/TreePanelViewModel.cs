@@ -20,12 +20,13 @@ namespace ElbeZo_Office_Plugin_Library.UI.TreePanel.ViewModel
             Changed?.Invoke();
         }
 
-        // The node whose object has this id: anywhere below start when deep, else among its children.
+        // The node whose object has this id, or the tab of a table row with this record id (rows added since the
+        // workbook was opened have tabs of their own ids): anywhere below start when deep, else among its children.
         public TreeNodeViewModel FindNodeByNameID(TreeNodeViewModel start, string id, bool deep)
         {
             foreach (var child in start.Children)
             {
-                if (child.Node.Value.ID == id)
+                if (child.Node.Value.ID == id || child.Node.Value is Tab && child.Node.Value.KeyID == id)
                 {
                     return child;
                 }
