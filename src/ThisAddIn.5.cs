@@ -369,6 +369,7 @@ namespace TalvaVex
                     Range cell = sheet.Cells[newRowIndex, name.RefersToRange.Column];
                     workbook.Names.Add(newTag, cell);
                     wbData.Tags2Names[newTag] = newTag;
+                    wbData.names2Tags[newTag] = newTag;
                     wbData.NamedRangeValues[newTag] = "";
                     wbData.VPRangeData.Add(new RangeData { WorksheetIndex = sheet.Index, Left = cell.Column, Right = cell.Column + 1, Top = newRowIndex, Bottom = newRowIndex + 1, Name = newTag });
 

@@ -13,6 +13,9 @@ namespace TalvaVex.Tests
             using (var host = new TestHost(false))
             {
                 Assert.Equal("Jane Valuer", Globals.Ribbons.MainRibbon.cboValuers.SelectedItem.Label);
+                Globals.Ribbons.MainRibbon.shared.LoadJobs("V1", 0);
+                Assert.Equal("", Globals.Ribbons.MainRibbon.shared.currentTemplate);
+                Assert.Equal(1, Globals.Ribbons.MainRibbon.cboTemplate.Items.FindIndex(i => i.Tag.ToString() == "5"));
                 Assert.Contains("pane ElbeZo Tree Panel: tree:  -> Valuation", host.Run("open " + host.Workbook));
                 host.Run("select Summary!B1");
 

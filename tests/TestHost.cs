@@ -34,7 +34,7 @@ namespace TalvaVex.Tests
             listener.Start();
             string url = "http://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            Server = Server.Start(url);
+            Server = Server.Start(url, Settings.Default.LocalDbPath);
             Settings.Default.ServerUrl = url;
             Settings.Default.HubUrl = url + "signalr";
             Excel = new ExcelProgram();

@@ -31,6 +31,7 @@ namespace TalvaVex
         {
             Fill(_ribbon.cboJobs, SqlCeHelper._ExecDataSet("select JobID, JobName from Jobs where ValuerID = @p0", valuerId), selectedIndex);
             Fill(_ribbon.cboTemplate, SqlCeHelper._ExecDataSet("select ReportTemplateID, TemplateName from ReportTemplates"), 0);
+            _ribbon.cboTemplate.Items.Insert(0, new RibbonDropDownItem { Tag = "", Label = "Select a template" });
         }
 
         public void LoadScenarios(int jobId)

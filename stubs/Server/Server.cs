@@ -1,4 +1,5 @@
-// Stands in for the add-in's server (web service and SignalR 2 hub, long polling) with an in-memory store.
+// Stands in for the add-in's server (web service and SignalR 2 hub, long polling) with an in-memory store, seeded with
+// the tables of the SQLite file it is given at its start.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -8,6 +9,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Mono.Data.Sqlite;
 
 public class Server
 {
@@ -21,13 +23,25 @@ public class Server
 
     public static void Main(string[] args)
     {
-        Start(args.Length > 0 ? args[0] : "http://localhost:8085/");
+        Start(args.Length > 0 ? args[0] : "http://localhost:8085/", args.Length > 1 ? args[1] : null);
         Thread.Sleep(Timeout.Infinite);
     }
 
-    public static Server Start(string prefix)
+    public static Server Start(string prefix, string data = null)
     {
         var s = new Server();
+        if (data != null)
+        {
+            using (var conn = new SqliteConnection("Data Source=" + data))
+            {
+                var tables = new DataTable();
+                new SqliteDataAdapter("select name from sqlite_master where type = 'table'", conn).Fill(tables);
+                foreach (DataRow t in tables.Rows)
+                {
+                    new SqliteDataAdapter("select * from [" + t[0] + "]", conn).Fill(s._store, t[0].ToString());
+                }
+            }
+        }
         s._listener.Prefixes.Add(prefix);
         s._listener.Start();
         new Thread(() =>
@@ -86,9 +100,11 @@ public class Server
             {
                 s.Columns.Add(col.ColumnName, col.DataType);
             }
+            // Rows are keyed as the add-in keys them (first column, FieldID, KeyID); the change log is only added to.
+            string[] keys = new[] { s.Columns[0].ColumnName, "FieldID", "KeyID" }.Where(t.Columns.Contains).Distinct().ToArray();
             foreach (DataRow r in t.Rows)
             {
-                DataRow old = s.Rows.Cast<DataRow>().FirstOrDefault(x => x[t.Columns[0].ColumnName].ToString() == r[0].ToString());
+                DataRow old = t.TableName == "UserLog" ? null : s.Rows.Cast<DataRow>().FirstOrDefault(x => keys.All(k => x[k].ToString() == r[k].ToString()));
                 if (t.Columns.Contains("_Record_Action") && r["_Record_Action"].ToString() == "D")
                 {
                     said.Add((old == null ? "no row " : "deleted ") + t.TableName + " " + r[0]);
@@ -159,7 +175,7 @@ public class Server
                         break;
                     case "DownloadJob":
                         var found = new DataSet();
-                        foreach (DataTable t in _store.Tables)
+                        foreach (DataTable t in _store.Tables.Cast<DataTable>().Where(x => x.TableName != "UserLog"))
                         {
                             found.Merge(t.Rows.Cast<DataRow>().Where(x => t.Columns.Contains("JobID") && x["JobID"].ToString() == job).ToArray());
                         }

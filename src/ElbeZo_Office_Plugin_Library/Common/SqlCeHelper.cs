@@ -103,12 +103,13 @@ namespace ElbeZo_Office_Plugin_Library.Common
             return GetTypesFromFields(findSubKey, fieldKeyID);
         }
 
-        // The local table holding the field's record: its sale, its lease or the field table.
+        // The local table holding the record of key id (a tag's part 3, as ValidateNUpdate passes it): its sale, its lease
+        // or the field table.
         public static string GetTableNameByFieldId(string id)
         {
-            DataRow r = Rows("select SalesCaptureID, LeaseCaptureID from EFields where JobID = @p0 and (FieldID = @p1 or FieldID || KeyID = @p1)",
-                Settings.Default.JobID, id)?.Tables[0].Rows[0];
-            return r == null ? Constants.FL_TABLE_NAME : r[0].ToString() != "" ? Constants.SALE_TABLE_NAME
+            DataRow r = _ExecDataSet("select max(SalesCaptureID), max(LeaseCaptureID) from EFields where JobID = @p0 and KeyID = @p1",
+                Settings.Default.JobID, id).Tables[0].Rows[0];
+            return r[0].ToString() != "" ? Constants.SALE_TABLE_NAME
                 : r[1].ToString() != "" ? Constants.RENT_TABLE_NAME : Constants.FL_TABLE_NAME;
         }
 

@@ -59,6 +59,20 @@ namespace TalvaVex.Common
         public JobBuilder JobBuilder { get; set; }
         public TemplateBank TemplateBank => JobBuilder.Job;
         public Dictionary<string, List<TemplateSheet>> DictTemplateSheets { get; set; }
-        public DataTable InstantUpdateBasket { get; set; } = new DataTable();
+        private DataTable _basket = new DataSet().Tables.Add();
+
+        // Sent as its DataSet: a table set here without one is put into a new DataSet.
+        public DataTable InstantUpdateBasket
+        {
+            get { return _basket; }
+            set
+            {
+                _basket = value;
+                if (value != null && value.DataSet == null)
+                {
+                    new DataSet().Tables.Add(value);
+                }
+            }
+        }
     }
 }

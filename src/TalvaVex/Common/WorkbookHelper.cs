@@ -56,6 +56,7 @@ namespace TalvaVex.Common
                     Range range = name.RefersToRange;
                     if (tag.StartsWith("AF."))
                     {
+                        data.names2Tags[name.Name] = tag;
                         data.Tags2Names[tag] = name.Name;
                         data.NamedRangeValues[tag] = range.Text;
                         data.VPRangeData.Add(new RangeData
