@@ -379,6 +379,7 @@ namespace TalvaVex
                     definition["Value"] = "";
                     definition.Table.TableName = "EFields";
                     DataSetHelper.UpdateTblSingleRow(definition.Table);
+                    InstantUpdate(definition.Table.DataSet);
                     FieldBase field = AddField(wbData.JobId, definition, newId, "", newId, definition["SubKeyID"].ToString(), definition["TabID"].ToString());
                     field.Control = new FieldControl { ControlId = newParts[1], Tag = newTag };
                     fields.Add(field);
@@ -387,6 +388,9 @@ namespace TalvaVex
                 }
                 SqlCeHelper._ExecNonQuery("insert into Tabs select JobID, @p0, ParentTabID, '', DisplayPosition + 1 from Tabs where JobID = @p1 and ID = @p2",
                     newId, wbData.JobId, so.id);
+                DataSet tab = SqlCeHelper._ExecDataSet("select * from Tabs where JobID = @p0 and ID = @p1", wbData.JobId, newId);
+                tab.Tables[0].TableName = "Tabs";
+                InstantUpdate(tab);
                 workbook.Names.Add("vpTable." + (tableRows.Count + 1) + "." + so.TblName + "." + newId, newRow);
                 wbData.VPSoRanges[codeName][newRow] = new WorkbookData.SubObject { TblName = so.TblName, id = newId, ranges = new List<Range> { newRow } };
                 CreateNewNode(so.id, fields, wbData, cellsfields);

@@ -100,8 +100,8 @@ public class Server
             {
                 s.Columns.Add(col.ColumnName, col.DataType);
             }
-            // Rows are keyed as the add-in keys them (first column, FieldID, KeyID); the change log is only added to.
-            string[] keys = new[] { s.Columns[0].ColumnName, "FieldID", "KeyID" }.Where(t.Columns.Contains).Distinct().ToArray();
+            // Rows are keyed by the first column, and ID, FieldID, KeyID where the table has them; the change log is only added to.
+            string[] keys = new[] { s.Columns[0].ColumnName, "ID", "FieldID", "KeyID" }.Where(t.Columns.Contains).Distinct().ToArray();
             foreach (DataRow r in t.Rows)
             {
                 DataRow old = t.TableName == "UserLog" ? null : s.Rows.Cast<DataRow>().FirstOrDefault(x => keys.All(k => x[k].ToString() == r[k].ToString()));
