@@ -35,6 +35,8 @@ namespace TalvaVex.Tests
                 Assert.Equal(3, tree.FindNodeByNameID(tree.RootNode, "T2", true).Children.Count);
                 host.Run("set Rooms!B3 15");
                 Assert.Equal("15", host.FieldValue("Area", "R3"));
+                host.Run("set Rooms!B4 16");
+                Assert.Equal("16", host.FieldValue("Area", "N1"));
 
                 host.Run("rightclick Rooms!A4");
                 host.Run("click Add Rooms");

@@ -97,7 +97,9 @@ namespace TalvaVex.Tests
                 Assert.Equal(WorksheetTracker.SheetTracker.SheetAction.None, tracker.Update(sheet));
                 sheet.get_Range("A3").EntireRow.Delete();
                 Assert.Equal(WorksheetTracker.SheetTracker.SheetAction.Rebind, tracker.Update(sheet));
-                sheet.get_Range("F1").Value = 1.0;
+                sheet.get_Range("F9").Value = 1.0;
+                Assert.Equal(WorksheetTracker.SheetTracker.SheetAction.None, tracker.Update(sheet));
+                sheet.get_Range("A2").EntireRow.Insert();
                 Assert.Equal(WorksheetTracker.SheetTracker.SheetAction.Rebind, tracker.Update(sheet));
             }
         }

@@ -39,12 +39,15 @@ namespace TalvaVex
             Fill(_ribbon.cboScenarios, SqlCeHelper._ExecDataSet("select ScenarioID, ScenarioName from Scenarios where JobID = @p0", jobId), 0);
         }
 
-        // Replaces the job's local rows with what the server holds for it.
+        // Sends the job's fields changed here (marked "A"), then replaces the job's local rows with what the server holds for it.
         public void DoSyncWindow(int jobId, int scenarioId, int templateId, bool showWindow)
         {
             DataSet job;
             try
             {
+                DataSet changed = SqlCeHelper._ExecDataSet("select * from EFields where JobID = @p0 and _Record_Action = 'A'", jobId);
+                changed.Tables[0].TableName = "EFields";
+                ThisAddIn.InstantUpdate(changed);
                 job = WebService.DownloadJob(jobId);
             }
             catch (Exception)
