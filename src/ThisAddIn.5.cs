@@ -354,6 +354,7 @@ namespace TalvaVex
                 var fields = new List<FieldBase>();
                 var cellsfields = new List<string>();
                 var bank = wbData.TemplateBank.TabBanks[newId] = new XTabBank();
+                var rowsToSend = new DataSet();
                 Workbook workbook = sheet.Parent as Workbook;
                 foreach (Name name in workbook.Names.Cast<Name>().ToList())
                 {
@@ -379,7 +380,7 @@ namespace TalvaVex
                     definition["Value"] = "";
                     definition.Table.TableName = "EFields";
                     DataSetHelper.UpdateTblSingleRow(definition.Table);
-                    InstantUpdate(definition.Table.DataSet);
+                    rowsToSend.Merge(definition.Table);
                     FieldBase field = AddField(wbData.JobId, definition, newId, "", newId, definition["SubKeyID"].ToString(), definition["TabID"].ToString());
                     field.Control = new FieldControl { ControlId = newParts[1], Tag = newTag };
                     fields.Add(field);
@@ -390,7 +391,8 @@ namespace TalvaVex
                     newId, wbData.JobId, so.id);
                 DataSet tab = SqlCeHelper._ExecDataSet("select * from Tabs where JobID = @p0 and ID = @p1", wbData.JobId, newId);
                 tab.Tables[0].TableName = "Tabs";
-                InstantUpdate(tab);
+                rowsToSend.Merge(tab);
+                InstantUpdate(rowsToSend);
                 workbook.Names.Add("vpTable." + (tableRows.Count + 1) + "." + so.TblName + "." + newId, newRow);
                 wbData.VPSoRanges[codeName][newRow] = new WorkbookData.SubObject { TblName = so.TblName, id = newId, ranges = new List<Range> { newRow } };
                 CreateNewNode(so.id, fields, wbData, cellsfields);
