@@ -449,10 +449,10 @@ namespace TalvaVex
                     String[] instructions = name.Split('.');
                     FieldBase field = FieldFactory.GetField(instructions[2] + instructions[4], jobID);
 
-                    // A name whose field cannot be resolved ends the whole scan early, so
-                    // BulkUpdate and the removal of deletable names are skipped for this pass.
+                    // A name whose field cannot be resolved is passed over; the rest of the
+                    // scan, BulkUpdate and the removal of deletable names still run.
                     if (field == null)
-                        return;
+                        continue;
 
                     bool isElbeZoName = true;
 
@@ -466,7 +466,14 @@ namespace TalvaVex
                         // The Excel.Name is cached per workbook in _namedRanges so later passes
                         // avoid repeated COM lookups; the cache is not refreshed here when a name
                         // is later deleted.
-                        definedName = names.Item(wbData.Tags2Names[name]);
+                        try
+                        {
+                            definedName = names.Item(wbData.Tags2Names[name]);
+                        }
+                        catch
+                        {
+                            definedName = null;
+                        }
                         dict.Add(name, definedName);
                     }
                     

@@ -167,6 +167,7 @@ namespace TalvaVex
                         // A sheet leaves the queue only when it has write-back cells. Other sheets
                         // stay queued.
                         WorksheetsToProcess[key].Remove(ws);
+                        i--;
                     }
                 }
                 // Changed values are sent in one batch per workbook rather than one request per

@@ -194,7 +194,7 @@ namespace TalvaVex
 
 
                 // Read before any new data is added, so curWorkData is null on the first visit for
-                // this key and the ribbon is then set from the default record below.
+                // this key and is read again below, once the data is built.
                 _workbookData.TryGetValue(jobid + "-" + templateid, out curWorkData);
 
 
@@ -216,7 +216,7 @@ namespace TalvaVex
                     List<WorksheetMetadata> metadataList = UserData.GetExcelMetadata(templateid);
 
                     //Set back to the worksheet with current starting field
-                    WorkbookHelper.SetPositionToStartOfCurScenario(this.Application.Workbooks[1]);
+                    WorkbookHelper.SetPositionToStartOfCurScenario(workbook);
 
 
                     WorkbookData newData = WorkbookHelper.CreateWorkbookData(jobid, templateid, sameJobTempPanel.Model, metadataList);
@@ -225,7 +225,8 @@ namespace TalvaVex
                     if (newData.IsSub)
                     {
                         // A sub template is also stored under the template id "1" for the same
-                        // job; the panel for "1" is only built when that key is absent.
+                        // job; the panel for "1" is only built when that key is absent, and its
+                        // own data then takes the key.
                         if (!_workbookData.TryGetValue(newData.JobId + "-" + "1", out subData))
                         {
                             _workbookData.Add(newData.JobId + "-" + "1", newData);
@@ -238,7 +239,7 @@ namespace TalvaVex
                                 List<WorksheetMetadata> m2 = UserData.GetExcelMetadata("1");
                                 WorkbookData newData2 = WorkbookHelper.CreateWorkbookData(jobid, "1", p2.Model, m2);
 
-                                _workbookData.Add(newData2.JobId + "-" + "1", newData2);
+                                _workbookData[newData2.JobId + "-" + "1"] = newData2;
                                 TreePanels.Add(jobid + "-" + "1", p2);
                             }
                         }
@@ -257,7 +258,7 @@ namespace TalvaVex
 
                 }
 
-                if (curWorkData == null)
+                if (curWorkData == null && !_workbookData.TryGetValue(jobid + "-" + templateid, out curWorkData))
                 {
                     curWorkData = new WorkbookData { IsSub = false, TemplateId = ThisAddIn.Current.UnitId, JobId = ThisAddIn.Current.UnitId, Path = null, RowData = null, Tags2Names = null };
                 }
@@ -296,6 +297,7 @@ namespace TalvaVex
             catch (Exception e)
             {
                 DocumentHelper.SetSkipAllElbeZoEvents(Application.ActiveWorkbook, false);
+                ExceptionPublisher.PublishEx(e);
 
 
             }

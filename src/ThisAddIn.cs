@@ -905,7 +905,7 @@ namespace TalvaVex
                             {
                                 Worksheet worksheet = sheet.Worksheet;
                                 Name name = worksheet.Names.Item(string.Concat(_fieldPrefix, "DefaultWordsSeparator"));
-                                searchString.Replace(name.Value, ". ");
+                                searchString = searchString.Replace(name.Value, ". ");
                                 sheet.Application.Names.Item(string.Concat(_fieldPrefix, "ValueInWordsSep02")).RefersToRange.set_Value(missind, ". ");
                                 sheet.Application.Names.Item(string.Concat(_fieldPrefix, "ValueInWordsSep01")).RefersToRange.set_Value(missind, ". ");
                             }
