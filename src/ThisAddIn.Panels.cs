@@ -173,7 +173,7 @@ namespace TalvaVex
                 await Task.Delay(100);//to avoid time loading issue as soon as we open an existing excel.
                 // The property check is made a second time because the properties may not be
                 // readable yet right after an existing workbook opens.
-                playerConsole.SwitchToWindow(1, Int32.Parse(Application.Workbooks.Count.ToString()) + 1 );
+                windowSwitcher.SwitchToWindow(1, Int32.Parse(Application.Workbooks.Count.ToString()) + 1 );
 
 
                 jobid = DocumentHelper.ReadDocumentProperty(workbook, "JobID");
@@ -234,13 +234,13 @@ namespace TalvaVex
 
                             if (!TreePanels.ContainsKey(jobid + "-" + "1"))
                             {
-                                TreePanelControl p2 = new TreePanelControl();
+                                TreePanelControl mainPanel = new TreePanelControl();
 
-                                List<WorksheetMetadata> m2 = UserData.GetExcelMetadata("1");
-                                WorkbookData newData2 = WorkbookHelper.CreateWorkbookData(jobid, "1", p2.Model, m2);
+                                List<WorksheetMetadata> mainMetadataList = UserData.GetExcelMetadata("1");
+                                WorkbookData mainData = WorkbookHelper.CreateWorkbookData(jobid, "1", mainPanel.Model, mainMetadataList);
 
-                                _workbookData[newData2.JobId + "-" + "1"] = newData2;
-                                TreePanels.Add(jobid + "-" + "1", p2);
+                                _workbookData[mainData.JobId + "-" + "1"] = mainData;
+                                TreePanels.Add(jobid + "-" + "1", mainPanel);
                             }
                         }
                     }

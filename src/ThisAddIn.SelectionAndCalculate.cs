@@ -28,9 +28,9 @@ namespace TalvaVex
             if (DocumentHelper.GetSkipAllElbeZoEvents(Application.ActiveWorkbook))
                 return;
             var worksheet = (Excel.Worksheet)sh;
-            var use = Application.ActiveWorkbook;
-            string jobID = DocumentHelper.ReadDocumentProperty(use, "JobID");
-            string reportTemplateID = DocumentHelper.ReadDocumentProperty(use, "ReportTemplateID");
+            var workbook = Application.ActiveWorkbook;
+            string jobID = DocumentHelper.ReadDocumentProperty(workbook, "JobID");
+            string reportTemplateID = DocumentHelper.ReadDocumentProperty(workbook, "ReportTemplateID");
             if (jobID == null || reportTemplateID == null) return;
             // Debounce: each selection bumps the counter, and only the call that is still the
             // latest after the 200 ms pause goes on. Rapid selection changes therefore show only
@@ -117,7 +117,7 @@ namespace TalvaVex
             foreach (var key in WorksheetsToProcess.Keys)
             {
                 string jobID = DocumentHelper.ReadDocumentProperty(key, "JobID");
-                WorkbookData workbook;
+                WorkbookData wbData;
                 string rtID;
                 try
                 {
@@ -125,8 +125,8 @@ namespace TalvaVex
                     // Workbooks without both properties, or without matching workbook data, are
                     // skipped.
                     if (rtID == null || jobID == null) continue;
-                    workbook = _workbookData[jobID + "-" + rtID];
-                    if (workbook.SkipEvents) continue;
+                    wbData = _workbookData[jobID + "-" + rtID];
+                    if (wbData.SkipEvents) continue;
                 }
                 catch { continue; }//Not match WorkbookData.
                 for (int i = 0; i < WorksheetsToProcess[key].Count; i++)
@@ -140,24 +140,24 @@ namespace TalvaVex
                     }
                     catch { continue; }//A worksheet has been deleted.
                     string sCodeName = GetSheetCodeName(ws);
-                    if (workbook.vpRightBacks.ContainsKey(sCodeName))
+                    if (wbData.vpWriteBacks.ContainsKey(sCodeName))
                     {
-                        var keys = workbook.vpRightBacks[sCodeName].Keys.ToArray();
+                        var keys = wbData.vpWriteBacks[sCodeName].Keys.ToArray();
                         for (int j = 0; j < keys.Length; j++)
                         {
-                            var vpCell = workbook.vpRightBacks[sCodeName][keys[j]];
+                            var vpCell = wbData.vpWriteBacks[sCodeName][keys[j]];
                             try
                             {
                                 // Only formula cells whose result is not an error are sent back.
                                 if (vpCell.CellRef.HasFormula && !Application.WorksheetFunction.IsError(vpCell.CellRef))
                                 {
-                                    var newValue = CheckCellNUpdate(workbook, vpCell.CellRef, vpCell.Value, jobID, key, true, vpCell.Name);
+                                    var newValue = CheckCellNUpdate(wbData, vpCell.CellRef, vpCell.Value, jobID, key, true, vpCell.Name);
                                     if (newValue != null)
                                     {
                                         vpCell.Value = newValue;
                                         // The stored value is replaced, so the next recalculation
                                         // compares against what was just sent.
-                                        workbook.vpRightBacks[sCodeName][keys[j]] = vpCell;
+                                        wbData.vpWriteBacks[sCodeName][keys[j]] = vpCell;
                                         nUpdated++;
                                     }
                                 }

@@ -151,7 +151,7 @@ namespace TalvaVex
             }
             else
             {
-                BusStop();
+                ClientDisconnect();
             }
         }
 
@@ -246,7 +246,7 @@ namespace TalvaVex
                         if (nameIndex.StartsWith("AF.") && wbData.NamedRangeValues.ContainsKey(nameIndex))
                         {
                             // Cells whose comment starts with "VPRightBack." are skipped: they are
-                            // formula cells already tracked in vpRightBacks, so re-pushing them
+                            // formula cells already tracked in vpWriteBacks, so re-pushing them
                             // here would echo their own value.
                             if (TargetRange.Comment != null && TargetRange.Comment.Text().StartsWith("VPRightBack."))
                             {
@@ -276,18 +276,18 @@ namespace TalvaVex
 
                                 string sheetCodeName = GetSheetCodeName(targetFirstCell.Worksheet);
 
-                                if (!wbData.vpRightBacks.ContainsKey(sheetCodeName))
+                                if (!wbData.vpWriteBacks.ContainsKey(sheetCodeName))
                                 {
-                                    wbData.vpRightBacks[sheetCodeName] = new Dictionary<string, VPCell>();
+                                    wbData.vpWriteBacks[sheetCodeName] = new Dictionary<string, VPCell>();
                                 }
 
                                 VPCell vpc = new VPCell() {CellRef = targetFirstCell, Value = text ?? "", Name = nameIndex};
 
                                 // The first registration per name wins; later edits do not replace
                                 // the stored VPCell.
-                                if (!wbData.vpRightBacks[sheetCodeName].Keys.Contains(nameIndex))
+                                if (!wbData.vpWriteBacks[sheetCodeName].Keys.Contains(nameIndex))
                                 {
-                                    wbData.vpRightBacks[sheetCodeName].Add(nameIndex, vpc);
+                                    wbData.vpWriteBacks[sheetCodeName].Add(nameIndex, vpc);
                                 }
                             }
                             else
@@ -364,16 +364,16 @@ namespace TalvaVex
 
                                         string sheetCodeName = GetSheetCodeName(cell.Worksheet);
 
-                                        if (!wbData.vpRightBacks.ContainsKey(sheetCodeName))
+                                        if (!wbData.vpWriteBacks.ContainsKey(sheetCodeName))
                                         {
-                                            wbData.vpRightBacks[sheetCodeName] = new Dictionary<string, VPCell>();
+                                            wbData.vpWriteBacks[sheetCodeName] = new Dictionary<string, VPCell>();
                                         }
 
                                         VPCell vpc = new VPCell() { CellRef = cell, Value = text ?? "", Name = valueName };
                                         
-                                        if (!wbData.vpRightBacks[sheetCodeName].Keys.Contains(valueName))
+                                        if (!wbData.vpWriteBacks[sheetCodeName].Keys.Contains(valueName))
                                         {
-                                            wbData.vpRightBacks[sheetCodeName].Add(valueName, vpc);
+                                            wbData.vpWriteBacks[sheetCodeName].Add(valueName, vpc);
                                         }
                                     }
                                     else
@@ -412,7 +412,7 @@ namespace TalvaVex
             // Every tracked name is compared against the sheet instead.
             ProcessNamedRanges(jobID, reportTemplateID, wkb, wbData);
             
-            AddRightbackToFormulaCell(TargetRange);
+            AddWriteBackToFormulaCell(TargetRange);
 
             if (_client.IsConnected & doRealTime)
             {
@@ -691,12 +691,12 @@ namespace TalvaVex
                         switch (wbData.TreePanelModel.Selection.NodeDepth)
                         {
                             case 3:
-                                index = wbData.TreePanelView1.treeListNodes.VisibleNodes.IndexOf(wbData.TreePanelModel.Selection);
-                                wbData.TreePanelView1.treeListNodes.VisibleNodes.SetExpanded(index, true);
+                                index = wbData.TreePanelView.treeListNodes.VisibleNodes.IndexOf(wbData.TreePanelModel.Selection);
+                                wbData.TreePanelView.treeListNodes.VisibleNodes.SetExpanded(index, true);
                                 break;
                             case 4:
-                                index = wbData.TreePanelView1.treeListNodes.VisibleNodes.IndexOf(wbData.TreePanelModel.Selection.ParentNode);
-                                wbData.TreePanelView1.treeListNodes.VisibleNodes.SetExpanded(index, true);
+                                index = wbData.TreePanelView.treeListNodes.VisibleNodes.IndexOf(wbData.TreePanelModel.Selection.ParentNode);
+                                wbData.TreePanelView.treeListNodes.VisibleNodes.SetExpanded(index, true);
                                 break;
                         }
                     });
@@ -725,8 +725,8 @@ namespace TalvaVex
                     {
                         Dispatcher.Invoke(() =>
                         {
-                            wbData.TreePanelView1.treeListNodes.FocusedRowHandle = 
-                            wbData.TreePanelView1.treeListNodes.GetRowHandle(selectedIndex);
+                            wbData.TreePanelView.treeListNodes.FocusedRowHandle = 
+                            wbData.TreePanelView.treeListNodes.GetRowHandle(selectedIndex);
                         });
                     }
                 }

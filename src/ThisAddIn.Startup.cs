@@ -31,7 +31,7 @@ namespace TalvaVex
         private readonly Dictionary<WorkbookData, Dictionary<string, string>> _sentValues = new Dictionary<WorkbookData, Dictionary<string, string>>();
         private TaskPane BuildPanel;
         private TaskPane AddScenarioPanel;
-        private ElbeZo_Plugin.PlayerConsole playerConsole;
+        private ElbeZo_Plugin.WindowSwitcher windowSwitcher;
         private System.Windows.Threading.Dispatcher Dispatcher;
 
         // Set while the add-in writes cells itself, so that its own writes are not handled as edits.
@@ -46,7 +46,7 @@ namespace TalvaVex
         private void ThisAddIn_Startup(object sender, EventArgs e)
         {
             Dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
-            playerConsole = new ElbeZo_Plugin.PlayerConsole(Application);
+            windowSwitcher = new ElbeZo_Plugin.WindowSwitcher(Application);
             BuildPanel = CustomTaskPanes.Add(new UserControl { Name = "BuildPanel" }, "Build Panel");
             AddScenarioPanel = CustomTaskPanes.Add(new UserControl { Name = "AddScenarioPanel" }, "Add Scenario");
 
@@ -176,7 +176,7 @@ namespace TalvaVex
         }
 
         // Remembers the bound formula cells of the changed range, so that their results are sent after each recalculation.
-        private void AddRightbackToFormulaCell(Range range)
+        private void AddWriteBackToFormulaCell(Range range)
         {
             WorkbookData wbData = ActiveWorkbookData();
             foreach (string tag in wbData.NamedRangeValues.Keys)
@@ -187,13 +187,13 @@ namespace TalvaVex
                     continue;
                 }
                 string sheetCodeName = GetSheetCodeName(cell.Worksheet);
-                if (!wbData.vpRightBacks.ContainsKey(sheetCodeName))
+                if (!wbData.vpWriteBacks.ContainsKey(sheetCodeName))
                 {
-                    wbData.vpRightBacks[sheetCodeName] = new Dictionary<string, VPCell>();
+                    wbData.vpWriteBacks[sheetCodeName] = new Dictionary<string, VPCell>();
                 }
-                if (!wbData.vpRightBacks[sheetCodeName].ContainsKey(tag))
+                if (!wbData.vpWriteBacks[sheetCodeName].ContainsKey(tag))
                 {
-                    wbData.vpRightBacks[sheetCodeName].Add(tag, new VPCell { CellRef = cell, Value = wbData.NamedRangeValues[tag], Name = tag });
+                    wbData.vpWriteBacks[sheetCodeName].Add(tag, new VPCell { CellRef = cell, Value = wbData.NamedRangeValues[tag], Name = tag });
                 }
             }
         }
@@ -219,7 +219,7 @@ namespace TalvaVex
             {
                 sent[value.Key] = value.Value;
             }
-            _client.Send("ChangedChunks", wbData.JobId, ++chchUpdateSequance, changed);
+            _client.Send("ChangedChunks", wbData.JobId, ++changedChunksUpdateSequence, changed);
         }
 
         private void ClientReconnect()
@@ -227,7 +227,7 @@ namespace TalvaVex
             _client.Connect();
         }
 
-        private void BusStop()
+        private void ClientDisconnect()
         {
             _client.ForceCloseConnection();
         }

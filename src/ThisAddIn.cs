@@ -12,7 +12,7 @@ using ElbeZo_Office_Plugin_Library.Common;
 using ElbeZo_Office_Plugin_Properties;
 using ElbeZo_Office_Plugin_Library.UI.TreePanel.ViewModel;
 using XmlImportExport;
-using ElbeZo_Office_Plugin_Library.Model.API.ValuATION;
+using ElbeZo_Office_Plugin_Library.Model.API.Valuation;
 using ElbeZo_Office_Plugin_Library.RemoteSync;
 using ElbeZo_Office_Plugin_Library.Properties;
 using ElbeZo_Office_Plugin_Library.Model.Motion;
@@ -33,7 +33,7 @@ namespace TalvaVex
         int selectionChange = 0;
         static bool? hasFieldTableLabels = null;
         private Dictionary<string, string> langInfos;
-        private int chchUpdateSequance;
+        private int changedChunksUpdateSequence;
         internal Microsoft.Office.Tools.SmartTagCollection VstoSmartTags;
         [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "14.0.0.0")]
         internal Microsoft.Office.Interop.Excel.Application Application;
@@ -272,9 +272,9 @@ namespace TalvaVex
             }
             so.ranges = null;
 
-            foreach (Name nom in wBook.Names)
+            foreach (Name name in wBook.Names)
             {
-                string defName = nom.Name;
+                string defName = name.Name;
                 if (defName.StartsWith("vpTable"))
                 {
                     var arr = defName.Split('.');
@@ -283,7 +283,7 @@ namespace TalvaVex
                        if (arr[2].StartsWith(so.TblName))
                         {
                             arr[1] = (arr[1].ToInt() - 1).ToString();
-                            nom.Name = String.Join(".", arr);
+                            name.Name = String.Join(".", arr);
                         }
                       
                     }
@@ -318,7 +318,7 @@ namespace TalvaVex
             foreach (var name in ExcelJobLoader.FieldNames())
             {
                 fieldID = name;
-                XTable threadNTable = ExcelJobLoader.GetTableByFieldID(fieldID, SharedData.workbookData.JobBuilder.Job, reportTemplateId);
+                XTable table = ExcelJobLoader.GetTableByFieldID(fieldID, SharedData.workbookData.JobBuilder.Job, reportTemplateId);
                 Name nName = ExcelJobLoader.GetNamedRange(fieldID);
                 if (nName != null)
                 {
@@ -332,7 +332,7 @@ namespace TalvaVex
                     string cellValue = String.Empty;
                     try
                     {
-                        fieldName = threadNTable.FieldName;
+                        fieldName = table.FieldName;
 
                         dynamic value = firstCell.Value;
 
@@ -501,20 +501,20 @@ namespace TalvaVex
                     if (tblName == ElbeZo_Office_Plugin_Library.Common.Constants.FL_TABLE_NAME)
                     {
                         var areaType = fieldOptionDataSet.Tables[0].Rows[0].Field<string>("AreaType");
-                        var areaASS = fieldOptionDataSet.Tables[0].Rows[0].Field<string>("AreaAssID");
+                        var areaAssId = fieldOptionDataSet.Tables[0].Rows[0].Field<string>("AreaAssID");
                         if (areaType != null)
                         {
                             switch (areaType)
                             {
                                 case "SF":
-                                    if (Playground.AttemptSubSaleDeletion(fieldOptionDataSet.Tables[0].Rows[0].Field<string>("SalesCaptureID")))
+                                    if (LinkedRecords.AttemptSubSaleDeletion(fieldOptionDataSet.Tables[0].Rows[0].Field<string>("SalesCaptureID")))
                                     {
                                         return;
                                     }
 
                                     break;
                                 default:
-                                    if (Playground.AttemptDeletion(areaType, areaASS))
+                                    if (LinkedRecords.AttemptDeletion(areaType, areaAssId))
                                     {
                                         return;
                                     }
@@ -623,9 +623,9 @@ namespace TalvaVex
 
                             ws2.Application.Evaluate(rangeName + "{NUMYEARS}=" + numYears);
 
-                            string y1 = DateTime.Now.ToString(@"yyyy\/M\/d");
+                            string today = DateTime.Now.ToString(@"yyyy\/M\/d");
 
-                            ws2.Application.Evaluate(rangeName + "{MINVALDATE}=\"" + y1 + "\"");
+                            ws2.Application.Evaluate(rangeName + "{MINVALDATE}=\"" + today + "\"");
                         }
 
                         int valObjNo = (int)Utils.getVpObjectNo("templateSheet", rangeName);
@@ -859,7 +859,7 @@ namespace TalvaVex
                     if (_fieldPrefix.Contains("Adjustment"))
                     {
                         string output;
-                        _adjustmentNumber[inWordsRange.Worksheet] = Functions.GetAddresedRangeAdjustments(_fieldPrefix,
+                        _adjustmentNumber[inWordsRange.Worksheet] = Functions.GetAddressedRangeAdjustments(_fieldPrefix,
                             workbook, inWordsRange.Worksheet, string.Concat(namedRange.RefersToR1C1.Replace("=", "").Replace("'", "").Replace(String.Concat(inWordsRange.Worksheet.Name, "!"), "")), fieldName, fieldName.ToUpper().Contains("SALES"), out output);
                         fieldName = output;
                         if (!string.IsNullOrEmpty(fieldName))

@@ -3,7 +3,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using ElbeZo_Office_Plugin_Library.Model.API.ValuATION;
+using ElbeZo_Office_Plugin_Library.Model.API.Valuation;
 using Microsoft.Office.Interop.Excel;
 using TalvaVex;
 using XmlImportExport;

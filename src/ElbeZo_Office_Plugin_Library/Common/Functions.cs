@@ -55,7 +55,7 @@ namespace ElbeZo_Office_Plugin_Library.Common
 
         // The adjustment (the n of the field "<prefix><n>") whose cell is on the addressed in-words range's row
         // (its column for sales); fieldName gets that field's name, "" when there is none.
-        public static int GetAddresedRangeAdjustments(string prefix, Workbook workbook, Worksheet worksheet, string address, string fieldName,
+        public static int GetAddressedRangeAdjustments(string prefix, Workbook workbook, Worksheet worksheet, string address, string fieldName,
             bool isSales, out string fieldNameOut)
         {
             Match m = Regex.Match(address, @"R(\d+)C(\d+)");

@@ -43,13 +43,13 @@ namespace TalvaVex.Common
         public Dictionary<string, Dictionary<Range, SubObject>> VPSoRanges = new Dictionary<string, Dictionary<Range, SubObject>>();
 
         // Sheet code name to the bound formula cells whose results are sent after each recalculation.
-        public Dictionary<string, Dictionary<string, VPCell>> vpRightBacks = new Dictionary<string, Dictionary<string, VPCell>>();
+        public Dictionary<string, Dictionary<string, VPCell>> vpWriteBacks = new Dictionary<string, Dictionary<string, VPCell>>();
 
         public WorksheetTracker WorksheetTracker = new WorksheetTracker();
 
         public TreePanelModel TreePanelModel { get; set; }
         public TreePanelViewModel TreePanelViewModel { get; set; }
-        public TreePanelControl TreePanelView1 { get; set; }
+        public TreePanelControl TreePanelView { get; set; }
         public EditorModel EditorModel { get; set; }
         public EditPanelVM EditorPanelVM { get; set; }
         public TaskPane RightTaskPane => Globals.ThisAddIn.TaskPanes[JobId + "-" + TemplateId];

@@ -38,7 +38,7 @@ namespace TalvaVex.Common
                 JobBuilder = new JobBuilder(),
                 DictTemplateSheets = new Dictionary<string, List<TemplateSheet>>(),
                 TreePanelModel = treePanelModel,
-                TreePanelView1 = treePanelModel.View,
+                TreePanelView = treePanelModel.View,
                 EditorModel = new EditorModel()
             };
             data.EditorPanelVM = new EditPanelVM(data.EditorModel);

@@ -1,7 +1,7 @@
 using System.Data;
 using ElbeZo_Office_Plugin_Library.Common;
 
-namespace ElbeZo_Office_Plugin_Library.Model.API.ValuATION
+namespace ElbeZo_Office_Plugin_Library.Model.API.Valuation
 {
     // A sale of the sales evidence (TblSalesCapture).
     public class SalesModel

@@ -5,7 +5,7 @@ using TalvaVex;
 namespace ElbeZo_Office_Plugin_Library.Model.Motion
 {
     // Removing a field that stands for a linked record removes that record, here and on the server.
-    public static class Playground
+    public static class LinkedRecords
     {
         public static bool AttemptSubSaleDeletion(string salesCaptureId)
         {

@@ -3,11 +3,11 @@ using Microsoft.Office.Interop.Excel;
 namespace ElbeZo_Plugin
 {
     // Steps through the open workbooks' windows so that Excel finishes loading the newest one.
-    public class PlayerConsole
+    public class WindowSwitcher
     {
         private readonly Application _application;
 
-        public PlayerConsole(Application application)
+        public WindowSwitcher(Application application)
         {
             _application = application;
         }
