@@ -40,8 +40,6 @@ namespace TalvaVex
             }
 
 
-            Microsoft.Office.Interop.Excel.Worksheet activeSheet = (Microsoft.Office.Interop.Excel.Worksheet)sh;
-
             Microsoft.Office.Interop.Excel.Workbook workbook = Application.ActiveWorkbook;
             string jobid = DocumentHelper.ReadDocumentProperty(workbook, "JobID");
             string templateid = DocumentHelper.ReadDocumentProperty(workbook, "ReportTemplateID");
@@ -173,7 +171,7 @@ namespace TalvaVex
                 await Task.Delay(100);//to avoid time loading issue as soon as we open an existing excel.
                 // The property check is made a second time because the properties may not be
                 // readable yet right after an existing workbook opens.
-                windowSwitcher.SwitchToWindow(1, Int32.Parse(Application.Workbooks.Count.ToString()) + 1 );
+                windowSwitcher.SwitchToWindow(1, Application.Workbooks.Count + 1);
 
 
                 jobid = DocumentHelper.ReadDocumentProperty(workbook, "JobID");
@@ -189,7 +187,6 @@ namespace TalvaVex
 
             try
             {
-                bool isNew;
                 WorkbookData curWorkData;
 
 

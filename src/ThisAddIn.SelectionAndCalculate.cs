@@ -27,7 +27,6 @@ namespace TalvaVex
         {
             if (DocumentHelper.GetSkipAllElbeZoEvents(Application.ActiveWorkbook))
                 return;
-            var worksheet = (Excel.Worksheet)sh;
             var workbook = Application.ActiveWorkbook;
             string jobID = DocumentHelper.ReadDocumentProperty(workbook, "JobID");
             string reportTemplateID = DocumentHelper.ReadDocumentProperty(workbook, "ReportTemplateID");

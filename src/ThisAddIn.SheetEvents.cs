@@ -33,7 +33,6 @@ namespace TalvaVex
             ResetCellMenu();
 
             Excel.Worksheet excelSheet = (Excel.Worksheet)Sh;
-            Excel.Workbook wkb = Application.ActiveWorkbook;
 
             string jobId = DocumentHelper.ReadDocumentProperty(Application.ActiveWorkbook,"JobID");
             string reportTemplateId = DocumentHelper.ReadDocumentProperty(Application.ActiveWorkbook, "ReportTemplateID");

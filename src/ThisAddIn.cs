@@ -65,8 +65,7 @@ namespace TalvaVex
         {
             CommandBar contextMenu = GetCellContextMenu();
 
-            int idx = 0;
-            idx = contextMenu.Controls.Count;
+            int idx = contextMenu.Controls.Count;
             for (; idx > 0; idx--)
             {
                 var c = contextMenu.Controls[idx];
@@ -86,11 +85,10 @@ namespace TalvaVex
         {
             try
             {
-                string selectedNodeId = newid;
-                if (selectedNodeId != null)
+                if (newid != null)
                 {
                     TreePanelViewModel tvmApp = wbData.TreePanelViewModel;
-                    TreeNodeViewModel selectedNode = tvmApp.FindNodeByNameID(tvmApp.RootNode, selectedNodeId, true);
+                    TreeNodeViewModel selectedNode = tvmApp.FindNodeByNameID(tvmApp.RootNode, newid, true);
                     if (selectedNode == null)
                     {
                         return;
@@ -128,7 +126,7 @@ namespace TalvaVex
                         var tempList = childNodeTemplate.Children.ToList();
                         TreeNodeViewModel childNode = new TreeNodeViewModel(itemNode, childNodeTemplate,
                             selectedNode.ContainingTreePanelVM);
-                        childNode.Node.Value = (VPObject)field;
+                        childNode.Node.Value = field;
 
                         childNodeTemplate.Children = tempList;
                         childNode.NodeUsed = cellsfields.Contains(field.FieldName);
@@ -184,7 +182,7 @@ namespace TalvaVex
             using (var svc = MobileWebServiceFactory.NewService())
             {
                 svc.Timeout = 10000;
-                return ((MobileWebService)svc).SendMobileData(existData);
+                return svc.SendMobileData(existData);
             }
         }
 
@@ -193,7 +191,7 @@ namespace TalvaVex
             using (var svc = MobileWebServiceFactory.NewService())
             {
                svc.Timeout = 10000;
-               return ((MobileWebService)svc).SaveMobileRecord(existData);
+               return svc.SaveMobileRecord(existData);
             }
         }
         
@@ -254,7 +252,7 @@ namespace TalvaVex
             {
                 try
                 {
-                    string RangeName = (string)so.ranges[i].Name.NameLocal;
+                    string RangeName = so.ranges[i].Name.NameLocal;
                     SoTablesFromRows.Add(RangeName.Split('.')[2]);
 
                     if (removedSoId==0)
@@ -349,7 +347,7 @@ namespace TalvaVex
 
             if (SharedData.workbookData.FieldDataSet.Tables.Count > 0)
             {
-                string resultUpdateStatus = WebService.UpdateUpdatedDate(jobId);
+                WebService.UpdateUpdatedDate(jobId);
             }
         }
         
@@ -377,29 +375,28 @@ namespace TalvaVex
                 return;
             }
 
-            var findSubKeyKey = tagArray;
             var findSubKey = "";
             var secondarySubKey = "";
             var subKeyKeyID = "0";
             var fieldKeyID = "0";
-            if (findSubKeyKey.Length >= 5)
+            if (tagArray.Length >= 5)
             {
-                findSubKey = findSubKeyKey[1];
-                secondarySubKey = findSubKeyKey[4];
-                subKeyKeyID = findSubKeyKey[2];
-                fieldKeyID = findSubKeyKey[3];
+                findSubKey = tagArray[1];
+                secondarySubKey = tagArray[4];
+                subKeyKeyID = tagArray[2];
+                fieldKeyID = tagArray[3];
             }
-            else if (findSubKeyKey.Length == 4)
+            else if (tagArray.Length == 4)
             {
-                findSubKey = findSubKeyKey[1];
-                secondarySubKey = findSubKeyKey[3];
-                subKeyKeyID = findSubKeyKey[2];
+                findSubKey = tagArray[1];
+                secondarySubKey = tagArray[3];
+                subKeyKeyID = tagArray[2];
                 fieldKeyID = "0";
             }
             else
             {
-                findSubKey = findSubKeyKey[1];
-                fieldKeyID = findSubKeyKey[2];
+                findSubKey = tagArray[1];
+                fieldKeyID = tagArray[2];
             }
 
             DataSet types = SqlCeHelper.GetTypesFromFields(findSubKey, fieldKeyID);
@@ -412,18 +409,16 @@ namespace TalvaVex
             }
 
             string fieldName = types.Tables[0].Rows[0]["FieldName"].ToString();
-            string type = types.Tables[0].Rows[0]["Type"].ToString();
             string optionListId = types.Tables[0].Rows[0]["OptionListId"].ToString();
             string RowId_SqEv = types.Tables[0].Rows[0]["RowId_SqEv"].ToString();
             string keyMapping = types.Tables[0].Rows[0]["KeyMapping"].ToString();
             string datatype = types.Tables[0].Rows[0]["DataType"].ToString();
-            string dataFormat = types.Tables[0].Rows[0]["DataFormat"].ToString();
 
             Worksheet ws = Application.ActiveSheet as Worksheet;
             int RowID_SqEv = RowId_SqEv.ToInt();
 
-            string existKeyID = ((int)Utils.getVpObjectNo("templateSheet", rangeName) - RowID_SqEv).ToString();
-            string id = findSubKey + (((int)Utils.getVpObjectNo("templateSheet", rangeName) - RowID_SqEv) +
+            string existKeyID = (Utils.getVpObjectNo("templateSheet", rangeName) - RowID_SqEv).ToString();
+            string id = findSubKey + ((Utils.getVpObjectNo("templateSheet", rangeName) - RowID_SqEv) +
                                        1);
             if (existKeyID == "0")
             {
@@ -431,13 +426,13 @@ namespace TalvaVex
                 existKeyID = "1";
             }
             string subKeyFieldId = "";
-            if (findSubKeyKey.Length >= 5)
+            if (tagArray.Length >= 5)
             {
                 subKeyFieldId = rangeName.Replace(".[" + secondarySubKey + "].[" + subKeyKeyID + "].", ".[" + fieldKeyID + "].");
                 id = subKeyFieldId;
                 subKeyFieldId += "." + secondarySubKey;
             }
-            else if (findSubKeyKey.Length == 4)
+            else if (tagArray.Length == 4)
             {
                 subKeyFieldId = rangeName.Replace("[" + secondarySubKey + "].[" + subKeyKeyID + "].", "[" + fieldKeyID + "].");
                 id = subKeyFieldId;
@@ -490,12 +485,10 @@ namespace TalvaVex
                         );
 
                     DataSet fieldOptionDataSet = responseFieldOptionData.Result;
-                    string fieldData = value;
-
                     if (!isEditable)
                         LookupHelper.LoadLookupTableData();
 
-                    if (fieldData == "<Remove>")
+                    if (value == "<Remove>")
                 {
                     var tblName = fieldOptionDataSet.Tables[0].TableName;
                     if (tblName == ElbeZo_Office_Plugin_Library.Common.Constants.FL_TABLE_NAME)
@@ -555,7 +548,7 @@ namespace TalvaVex
                         {
                             if (!fieldOptionDataSet.Tables[0].Columns.Contains("AdjustmentYTD"))
                             {
-                                fieldOptionDataSet.Tables[0].Rows[0]["Value"] = value ?? value;
+                                fieldOptionDataSet.Tables[0].Rows[0]["Value"] = value;
                             }
                         }
                         else
@@ -628,7 +621,7 @@ namespace TalvaVex
                             ws2.Application.Evaluate(rangeName + "{MINVALDATE}=\"" + today + "\"");
                         }
 
-                        int valObjNo = (int)Utils.getVpObjectNo("templateSheet", rangeName);
+                        int valObjNo = Utils.getVpObjectNo("templateSheet", rangeName);
 
                         if (fieldOptionDataSet.Tables[0].Rows[0]["Value"].ToString().Contains("-N/A-"))
                         {
@@ -658,13 +651,7 @@ namespace TalvaVex
                             DataSet typesX = SqlCeHelper.GetSecondaryFields(secondarySubKey, fieldKeyID);
                             if (typesX == null || typesX.Tables.Count == 0) return;
 
-                            string fieldNameX = typesX.Tables[0].Rows[0]["FieldName"].ToString();
-                            string typeX = typesX.Tables[0].Rows[0]["Type"].ToString();
-                            string optionListIdX = typesX.Tables[0].Rows[0]["OptionListId"].ToString();
-                            string RowId_SqEvX = typesX.Tables[0].Rows[0]["RowId_SqEv"].ToString();
                             string keyMappingX = typesX.Tables[0].Rows[0]["KeyMapping"].ToString();
-                            string datatypeX = typesX.Tables[0].Rows[0]["DataType"].ToString();
-                            string dataFormatX = typesX.Tables[0].Rows[0]["DataFormat"].ToString();
 
                             String decryptedValue = String.Empty;
                             if (!string.IsNullOrEmpty(value))
@@ -727,18 +714,16 @@ namespace TalvaVex
                                     fieldOptionDataSetX.Tables[0], fieldValueX, existKeyID, Settings.Default.JobID, ref optionListDataX);
                             }
                            
-                            var value2 = fieldValueX;
-
                             fieldOptionDataSetX.Tables[0].TableName = SqlCeHelper.GetTableNameByFieldId(ID);
 
                             fieldOptionDataSetX.Tables[0].Rows[0]["_Record_Action"] = "A";
 
-                            fieldOptionDataSetX.Tables[0].Rows[0]["Value"] = value2;
+                            fieldOptionDataSetX.Tables[0].Rows[0]["Value"] = fieldValueX;
                             if (Settings.Default.LanguageCode == "ZH-CHS")
                             {
-                                fieldOptionDataSetX.Tables[0].Rows[0]["ChineseFirstWord"] = Functions.Transform(value2.TransformValue("1"), "0");
-                                fieldOptionDataSetX.Tables[0].Rows[0]["ChineseSecondWord"] = Functions.Transform(value2.TransformValue("2"), "0");
-                                fieldOptionDataSetX.Tables[0].Rows[0]["ChineseThirdWord"] = Functions.Transform(value2.TransformValue("3"), "0");
+                                fieldOptionDataSetX.Tables[0].Rows[0]["ChineseFirstWord"] = Functions.Transform(fieldValueX.TransformValue("1"), "0");
+                                fieldOptionDataSetX.Tables[0].Rows[0]["ChineseSecondWord"] = Functions.Transform(fieldValueX.TransformValue("2"), "0");
+                                fieldOptionDataSetX.Tables[0].Rows[0]["ChineseThirdWord"] = Functions.Transform(fieldValueX.TransformValue("3"), "0");
                                 fieldOptionDataSetX.Tables[0].Rows[0]["Value"] = Functions.Transform(fieldOptionDataSetX.Tables[0].Rows[0]["Value"].ToString(), false);
                             }
                             fieldOptionDataSetX.Tables[0].Rows[0]["ShowMan"] = false;
@@ -749,7 +734,7 @@ namespace TalvaVex
                             fieldOptionDataSetX.Tables[0].Rows[0]["ShowSubjct"] = false;
                             fieldOptionDataSetX.Tables[0].Rows[0]["ChkCertNoNum"] = false;
 
-                            if (value2.Trim() == "-N/A-" || fieldValueX.Trim() == "-Remove-")
+                            if (fieldValueX.Trim() == "-N/A-" || fieldValueX.Trim() == "-Remove-")
                             {
                                 fieldOptionDataSetX.Tables[0].Rows[0]["_Record_Action"] = "D";
                             }
@@ -760,7 +745,7 @@ namespace TalvaVex
                             if (recordObXSet == null)
                                 SharedData.workbookData.InstantUpdateBasket = fieldOptionDataSetX.Tables[0].Copy();
 
-                            string result = DataSetHelper.UpdateTblSingleRow(SharedData.workbookData.InstantUpdateBasket);
+                            DataSetHelper.UpdateTblSingleRow(SharedData.workbookData.InstantUpdateBasket);
 
                             if (ws.CodeName == "template")
                             {
@@ -839,7 +824,6 @@ namespace TalvaVex
 
                 string searchString = KeyWords.BuildWordValue(value);
 
-                object missind = System.Reflection.Missing.Value;
                 Range inWordsRange = ExcelJobLoader.GetCurrentField(_fieldPrefix, workbook);
 
                 if (inWordsRange != null)
@@ -887,8 +871,8 @@ namespace TalvaVex
                             clearRange = searchString.Split(new string[] { defaultWordsSeparator }, StringSplitOptions.RemoveEmptyEntries).Length == 1;
                         if (_fieldPrefix.Contains("AreaMovementOfYears"))
                         {
-                            namedRange.Parent.get_Range(string.Concat(_fieldPrefix, "ValueInWordsSep01"), missind).set_Value(missind, ". ");
-                            namedRange.Parent.get_Range(string.Concat(_fieldPrefix, "ValueInWordsSep02"), missind).set_Value(missind, ". ");
+                            namedRange.Parent.get_Range(string.Concat(_fieldPrefix, "ValueInWordsSep01"), missing).set_Value(missing, ". ");
+                            namedRange.Parent.get_Range(string.Concat(_fieldPrefix, "ValueInWordsSep02"), missing).set_Value(missing, ". ");
                         }
 
                         ExcelJobLoader.PasteValueInWordRepeatDefaultSeparator(workbook, fieldName, searchString, inWordsRange.Worksheet, _fieldPrefix, _lastAddressedRanges[inWordsRange.Worksheet], _adjustmentNumber.TryGetValue(inWordsRange.Worksheet, out int adjustmentNumber) ? adjustmentNumber : 0, true, false, _fieldPrefix == "Adjustments" && !fieldName.ToUpper().Contains("SALES"), sRow, sModel, !hasDefaultWordsSeparator || clearRange);
@@ -906,8 +890,8 @@ namespace TalvaVex
                                 Worksheet worksheet = sheet.Worksheet;
                                 Name name = worksheet.Names.Item(string.Concat(_fieldPrefix, "DefaultWordsSeparator"));
                                 searchString = searchString.Replace(name.Value, ". ");
-                                sheet.Application.Names.Item(string.Concat(_fieldPrefix, "ValueInWordsSep02")).RefersToRange.set_Value(missind, ". ");
-                                sheet.Application.Names.Item(string.Concat(_fieldPrefix, "ValueInWordsSep01")).RefersToRange.set_Value(missind, ". ");
+                                sheet.Application.Names.Item(string.Concat(_fieldPrefix, "ValueInWordsSep02")).RefersToRange.set_Value(missing, ". ");
+                                sheet.Application.Names.Item(string.Concat(_fieldPrefix, "ValueInWordsSep01")).RefersToRange.set_Value(missing, ". ");
                             }
                         }
                     }
@@ -916,7 +900,7 @@ namespace TalvaVex
                     {
                         if (updateStatus)
                         {
-                            var calcresult = WebService.Calculate(int.Parse(Globals.Ribbons.MainRibbon.cboScenarios.SelectedItem.Tag.ToString()), int.Parse(Globals.Ribbons.MainRibbon.cboJobs.SelectedItem.Tag.ToString()));
+                            WebService.Calculate(int.Parse(Globals.Ribbons.MainRibbon.cboScenarios.SelectedItem.Tag.ToString()), int.Parse(Globals.Ribbons.MainRibbon.cboJobs.SelectedItem.Tag.ToString()));
                         }
                     }
                 }
@@ -968,7 +952,7 @@ namespace TalvaVex
                         {
                             if (dsX == null || dsX.Tables.Count == 0 || (dsX.Tables.Count == 1 && dsX.Tables[0].Rows.Count == 0) || (dsX.Tables.Count == 1 && dsX.Tables[0].Rows.Count == 1))
                             {
-                                int jID = Utils.ConvertToInt(((object)Globals.Ribbons.MainRibbon.cboJobs.SelectedItem.Tag).ToString());
+                                int jID = Utils.ConvertToInt(Globals.Ribbons.MainRibbon.cboJobs.SelectedItem.Tag.ToString());
                                 if (!isToolBarRender || getJobs)
                                 {
                                     bool triggerLoadDbFromExisting = false;
@@ -1103,7 +1087,7 @@ namespace TalvaVex
                 }
                 if (!jobFound)
                 {
-                    ((Microsoft.Office.Tools.Ribbon.RibbonComponent)Globals.Ribbons.MainRibbon.Tabs[0]).RibbonUI.ActivateTab("VPRibbon");
+                    Globals.Ribbons.MainRibbon.Tabs[0].RibbonUI.ActivateTab("VPRibbon");
                     System.Windows.MessageBox.Show(ElbeZo_Office_Plugin_Library.Properties.Resources.TextSpecifiedJobIsNotAvailablePleaseClickRefresh);
                 }
             }
