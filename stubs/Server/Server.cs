@@ -148,7 +148,7 @@ public class Server
                         {
                             foreach (DataRow r in t.Rows.Cast<DataRow>().Where(x => x[0].ToString() == ""))
                             {
-                                r[0] = t.Columns[0].DataType == typeof(string) ? "N" + ++_ids : (object)++_ids;
+                                r[0] = t.Columns[0].DataType == typeof(string) ? "N" + ++_ids : ++_ids;
                             }
                         }
                         note = Merge(ds);
