@@ -261,7 +261,7 @@ namespace TalvaVex
                             {
                                 string text = null;
                                 // An error result (for example #DIV/0!) is never pushed, but the
-                                // cell is still registered as a formula right-back with an empty
+                                // cell is still registered as a formula write-back with an empty
                                 // value.
                                 if (!Application.WorksheetFunction.IsError(targetFirstCell))
                                 {
